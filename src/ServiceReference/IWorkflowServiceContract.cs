@@ -16,6 +16,7 @@ namespace KWfRcansBD.ServiceReference {
         object AS_DataRequest(string ProviderName, object[] Data);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKWfRcansWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKWfRcansWCF/AS_GetProviderNamesResponse")]
+        [System.ServiceModel.ServiceKnownTypeAttribute(typeof(object[]))]
         object AS_GetProviderNames();
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKWfRcansWCF/AS_GetParams", ReplyAction="http://kactus/IKWfRcansWCF/AS_GetParamsResponse")]

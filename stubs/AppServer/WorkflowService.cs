@@ -73,7 +73,7 @@ namespace AppServer
 
         public object AS_GetParams(string ProviderName, ref object OwnerData)
         {
-            return Find(ProviderName).Params ?? new object[0];
+            return server.Providers.TryGetValue(ProviderName, out var provider) && provider.Params != null ? provider.Params : new object[0];
         }
 
         public object AS_DataRequest(string ProviderName, object[] Data)

@@ -93,12 +93,7 @@ namespace AppServer
                     var reply = encoder.WriteMessage(Dispatch(service, encoder.ReadMessage(new ArraySegment<byte>(bytes), buffers)), int.MaxValue, buffers);
                     var sized = new MemoryStream();
                     sized.WriteByte(0x06);
-                    for (uint size = (uint)reply.Count; ; size >>= 7)
-                    {
-                        sized.WriteByte((byte)(size < 0x80 ? size : (size & 0x7F) | 0x80));
-                        if (size < 0x80)
-                            break;
-                    }
+                    WriteSize(sized, reply.Count);
                     sized.Write(reply.Array, reply.Offset, reply.Count);
                     buffers.ReturnBuffer(reply.Array);
                     stream.Write(sized.ToArray());
@@ -128,6 +123,13 @@ namespace AppServer
                 size |= (b & 0x7F) << shift;
             }
             return size;
+        }
+
+        static void WriteSize(Stream stream, int size)
+        {
+            for (; size >= 0x80; size >>= 7)
+                stream.WriteByte((byte)(size & 0x7F | 0x80));
+            stream.WriteByte((byte)size);
         }
 
         /// <summary>

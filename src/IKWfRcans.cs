@@ -10,7 +10,7 @@ namespace KWfRcansBD
     [Guid("C8671BAD-A4B7-4673-9829-A8BB4A3CD6D7"),ComVisible(true)]
     public interface IKWfRcans
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();

@@ -24,8 +24,8 @@ namespace KWfRcansBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
         public KWfRcans()
         {
         }
@@ -504,7 +504,7 @@ namespace KWfRcansBD
              *AL EJECUTARCE OTRA FUNCIÓN SE VUELVA A CREAR UN NUEVO OBJETO QUE SUPLANTE EL CHANNEL ABORTADO
              */
 
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
 
             // ProgramLogin overwrites g_data_in with the same value it already holds, so the
             // replayed payload stays the same.
@@ -520,13 +520,13 @@ namespace KWfRcansBD
         /// Each call replaces the channel without closing the previous one; the arguments are kept
         /// for reconnects.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
 
 
-            g_valueA = valueA;
-            g_valueB = valueB;
-            com = new ServiceWrapper<IWorkflowServiceContract>(valueA, valueB).Channel;
+            g_host = host;
+            g_port = port;
+            com = new ServiceWrapper<IWorkflowServiceContract>(host, port).Channel;
 
 
         }

@@ -266,9 +266,9 @@ namespace KWfRcansBD
                 g_data_in = p_data_in;
                 // A payload that is not an object array throws InvalidCastException here, after
                 // g_data_in has already been overwritten.
-                object[] pArrPrograma = (object[])p_data_in;
+                object[] parms = (object[])p_data_in;
                 object[] pDataOUT;
-                int result = com.ProgramLogin(pArrPrograma, out pDataOUT, out p_txtError);
+                int result = com.ProgramLogin(parms, out pDataOUT, out p_txtError);
                 p_data_out = pDataOUT;
                 return result;
             }

@@ -88,8 +88,8 @@ namespace KWfRcansBD
             if (Params is DBNull)
                 Params = "";
             // The service expects an object array, so a scalar value is wrapped in a one-element
-            // array; the DBNull test never holds here because DBNull was replaced above.
-            var parms = (Params is object[] && !(Params is System.DBNull)) ? (object[])Params : new object[] { (object)Params };
+            // array.
+            var parms = Params is object[] ? (object[])Params : new object[] { Params };
             object obData;
             try
             {
@@ -418,8 +418,7 @@ namespace KWfRcansBD
             try
             {
                 object[] parms = (object[])pDataIN;
-                int result = com.GenerarRMT(parms);
-                return result;
+                return com.GenerarRMT(parms);
             }
             catch (System.ServiceModel.FaultException ef)
             {
